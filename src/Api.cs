@@ -190,6 +190,17 @@ public class Api
         SixtyFourBitData = 5
     }
 
+    /// <summary>
+    /// Create-mode flags for nc_create, set from the NC_* constants above.
+    /// </summary>
+    public enum CreateModeFlag
+    {
+        OverwriteEnable = NC_CLOBBER,
+        OverwriteDisable = NC_NOCLOBBER,
+        WriteNetcdf4 = NC_NETCDF4,
+        Classic = NC_CLASSIC_MODEL
+    }
+
 
     /// <summary>
     /// A string parameter without an explicit CharSet is marshaled as ANSI. Paths and names outside

@@ -477,7 +477,7 @@ namespace NetcdfCs{
             // not in the enum) as the message.
             Api.ErrorCode errno = (Api.ErrorCode)errorCode;
 
-            if (errno != Api.ErrorCode.NoError)
+            if (errno != Api.ErrorCode.NC_NOERR)
             {
                 throw new InvalidOperationException(errno.ToString());
             }

@@ -1,0 +1,241 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace NetcdfCs.Tests
+{
+    /// <summary>
+    /// One test a job of JOBS.md, through NcFile and Api as a caller uses them.
+    /// </summary>
+    public class JobTests : NcTestBase
+    {
+        [Theory]
+        [InlineData(true, Api.FileFormat.Netcdf4Classic)]
+        [InlineData(false, Api.FileFormat.Classic)]
+        public void Job1_CreateWritesDefinitionsAndData(bool isNetCDF4, Api.FileFormat format)
+        {
+            string path = WriteSample("sample.nc", isNetCDF4);
+
+            using (var file = new NcFile())
+            {
+                file.Open(path);
+                file.LoadDefinitions();
+                Assert.Equal(format, file.Format);
+                Assert.Equal(3, file.GetDimension("x").Length);
+                Assert.Equal("sample", Util.ByteToString((byte[])file.GetAttribute("title").Values));
+                Assert.Equal(new[] { 2 }, file.GetAttribute("version").Values);
+                var t = file.GetVariable("t");
+                Assert.Equal(new[] { "y", "x" }, t.Dimensions.Select(d => d.Name));
+                t.LoadData(file.NcId);
+                Assert.Equal(new float[] { 0, 1, 2, 3, 4, 5 }, t.Values);
+                var x = file.GetVariable("x");
+                x.LoadData(file.NcId);
+                Assert.Equal(new double[] { 10, 20, 30 }, x.Values);
+            }
+            // NetCDF-4 variables of rank > 1 are chunked 1 x ... and deflated.
+            string header = Run("ncdump", "-hs", path);
+            Assert.Equal(isNetCDF4, header.Contains("t:_DeflateLevel = 6"));
+
+            // Create(path) overwrites by default.
+            using (var file = new NcFile())
+            {
+                file.Create(path);
+                file.SaveDefinitions();
+            }
+            Assert.DoesNotContain("float t", Run("ncdump", "-h", path));
+        }
+
+        [Fact]
+        public void Job2_OpenLoadsDefinitionsAndLooksThemUp()
+        {
+            string path = WriteSample("sample.nc", true);
+
+            using var file = new NcFile();
+            file.Open(path, Api.FileMode.NoWrite);
+            Assert.Equal(path, file.FilePath);
+            Assert.NotEqual(-1, file.NcId);
+            Assert.Equal(Api.FileFormat.Netcdf4Classic, file.Format);
+            file.LoadDefinitions();
+            Assert.Equal(2, file.GetDimensionCount());
+            Assert.Equal("x", file.GetDimension(1).Name);
+            Assert.Equal(2, file.GetDimension("y").Length);
+            Assert.Null(file.GetDimension("z"));
+            Assert.Equal(2, file.GetVariableCount());
+            Assert.Equal("t", file.GetVariable(0).Name);
+            Assert.Null(file.GetVariable("z"));
+            Assert.Equal(2, file.GetAttributeCount());
+            Assert.Equal("version", file.GetAttribute(1).Name);
+            Assert.Null(file.GetAttribute("z"));
+            var x = file.GetVariable("x");
+            Assert.Equal(NcType.NC_DOUBLE, x.Type);
+            Assert.Equal("axis", x.GetAttribute(0).Name);
+            Assert.Equal("X", Util.ByteToString((byte[])x.GetAttribute("axis").Values));
+            Assert.Null(x.GetAttribute("z"));
+            Assert.Null(file.GetUnlimitedDimensionIds());
+        }
+
+        [Fact]
+        public void Job3_ReadsVariableData()
+        {
+            string path = WriteSample("sample.nc", true);
+
+            using var file = new NcFile();
+            file.Open(path);
+            file.LoadDefinitions();
+            var t = file.GetVariable("t");
+            t.LoadDataAsSubArray(file.NcId, new[] { 1, 0 }, new[] { 1, 2 });
+            Assert.Equal(new float[] { 3, 4 }, t.Values);
+            t.LoadDataWithStride(file.NcId, new[] { 0, 0 }, new[] { 2, 2 }, new[] { 1, 2 });
+            Assert.Equal(new float[] { 0, 2, 3, 5 }, t.Values);
+            t.LoadDataAtIndex(file.NcId, new[] { 1, 2 });
+            Assert.Equal(5f, t.GetValue(0));
+            t.SetValue(0, 7f);
+            Assert.Equal(new float[] { 7 }, t.Values);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Job4_WritesPartsAndGrowsTheUnlimitedDimension(bool isNetCDF4)
+        {
+            string path = PathOf("grow.nc");
+            using (var file = new NcFile())
+            {
+                file.Create(path, isNetCDF4, true, 6);
+                file.AddDimension("time", Api.NC_UNLIMITED);
+                file.AddDimension("x", 3);
+                var v = file.AddVariable("v", NcType.NC_INT, new[] { 0, 1 });
+                file.SaveDefinitions();
+                v.Values = new[] { 1, 2, 3, 4, 5, 6 };
+                v.SaveDataWithCount(file.NcId, new[] { 0, 0 }, new[] { 2, 3 });
+                v.Values = new[] { 9 };
+                v.SaveDataAtIndex(file.NcId, new[] { 3, 1 });
+                v.Values = new[] { 7, 8 };
+                v.SaveDataWithStride(file.NcId, new[] { 0, 0 }, new[] { 1, 2 }, new[] { 1, 2 });
+            }
+
+            using (var file = new NcFile())
+            {
+                file.Open(path);
+                file.LoadDefinitions();
+                Assert.Equal(new[] { 0 }, file.GetUnlimitedDimensionIds());
+                Assert.Equal(4, file.GetDimension("time").Length);
+                var v = file.GetVariable("v");
+                v.LoadDataAsSubArray(file.NcId, new[] { 0, 0 }, new[] { 2, 3 });
+                Assert.Equal(new[] { 7, 2, 8, 4, 5, 6 }, v.Values);
+                v.LoadDataAtIndex(file.NcId, new[] { 3, 1 });
+                Assert.Equal(9, v.GetValue(0));
+            }
+        }
+
+        [Fact]
+        public void Job5_DumpsLikeNcdump()
+        {
+            string path = WriteSample("sample.nc", true);
+
+            using var file = new NcFile();
+            file.Open(path);
+            file.LoadDefinitions();
+            Assert.Equal("netcdf sample {\n"
+                + "dimensions:\n  y = 2;\n  x = 3;\n"
+                + "variables:\n"
+                + "  float t(y, x);\n    t:units = \"K\"; // char\n"
+                + "  double x(x);\n    x:axis = \"X\"; // char\n"
+                + "// global attributes:\n  :title = \"sample\"; // char\n  :version = 2; // int\n"
+                + "}\n", file.Dump());
+        }
+
+        [Fact]
+        public void Job6_EditsAttributesOfAnOpenFile()
+        {
+            string path = WriteSample("sample.nc", true);
+
+            using (var file = new NcFile())
+            {
+                file.Open(path, Api.FileMode.Write);
+                file.LoadDefinitions();
+                file.BeginRedefine();
+                file.RemoveAttributeFromFile(file.NcId, Api.NC_GLOBAL, "version");
+                file.AddAttributeToFile(file.NcId, Api.NC_GLOBAL, NcFile.GenericAttribute.Create("history", NcType.NC_CHAR, "edited"));
+                file.EndDefinition();
+            }
+
+            using (var file = new NcFile())
+            {
+                file.Open(path);
+                file.LoadDefinitions();
+                Assert.Equal(new[] { "title", "history" }, Enumerable.Range(0, file.GetAttributeCount()).Select(i => file.GetAttribute(i).Name));
+                Assert.Equal("edited", Util.ByteToString((byte[])file.GetAttribute("history").Values));
+            }
+        }
+
+        [Fact]
+        public void Job7_WritesChangedDefinitionsToANewFile()
+        {
+            string path = WriteSample("sample.nc", true);
+            string copy = PathOf("copy.nc");
+
+            using (var file = new NcFile())
+            {
+                file.Open(path);
+                file.LoadDefinitions();
+                var t = file.GetVariable("t");
+                var x = file.GetVariable("x");
+                t.LoadData(file.NcId);
+                file.RemoveAttribute(t.VarId, "units");
+                x.RemoveAttribute("axis");
+                file.RemoveVariable(x.VarId);
+                file.ChangeVariableShape(t.VarId, new[] { 1, 0 });
+                file.Close();
+                file.Create(copy, new NcFile.Options(false, true, 0), false);
+                file.SaveDefinitions();
+                file.SaveVariableData();
+            }
+
+            using (var file = new NcFile())
+            {
+                file.Open(copy);
+                file.LoadDefinitions();
+                Assert.Equal(Api.FileFormat.Classic, file.Format);
+                Assert.Equal(2, file.GetAttributeCount());
+                Assert.Equal(1, file.GetVariableCount());
+                var t = file.GetVariable("t");
+                Assert.Empty(t.Attributes);
+                Assert.Equal(new[] { "x", "y" }, t.Dimensions.Select(d => d.Name));
+                t.LoadData(file.NcId);
+                Assert.Equal(new float[] { 0, 1, 2, 3, 4, 5 }, t.Values);
+            }
+        }
+
+        [Fact]
+        public void Job8_AFailingCallThrowsNamedAfterItsErrorCode()
+        {
+            NcFile.CheckError((int)Api.ErrorCode.NC_NOERR);
+            var e = Assert.Throws<InvalidOperationException>(() => NcFile.CheckError(-49));
+            Assert.Equal("NC_ENOTVAR", e.Message);
+
+            string path = WriteSample("sample.nc", true);
+            using var file = new NcFile();
+            file.Open(path);
+            e = Assert.Throws<InvalidOperationException>(() => file.BeginRedefine());
+            Assert.Equal("NC_EPERM", e.Message);
+        }
+
+        [Fact]
+        public void Job9_TypeAndArrayHelpers()
+        {
+            Assert.Equal(2, Api.Sizeof(NcType.NC_USHORT));
+            Assert.Equal(IntPtr.Size, Api.Sizeof(NcType.NC_STRING));
+            Assert.Equal(-1, Api.Sizeof((NcType)13));
+            Assert.Equal("uint64", Api.TypeNameof(NcType.NC_UINT64));
+            Assert.Equal(typeof(byte), Api.Typeof(NcType.NC_UBYTE));
+            Assert.Equal(NcType.NC_SHORT, Api.NcTypeof(typeof(bool)));
+            Assert.Equal(NcType.NC_INT64, Api.NcTypeof(typeof(long)));
+            Assert.Equal("ab", Util.ByteToString(new byte[] { 97, 98, 0, 99 }));
+            Assert.Equal("ab", Util.ByteToString(new byte[] { 97, 98 }));
+            Assert.Equal(24, Util.TotalCount(new[] { 2, 3, 4 }));
+            Assert.Equal(1, Util.TotalCount(new int[0]));
+            Assert.Equal(new nint[] { 1, -2 }, Util.SizeTArray(new[] { 1, -2 }));
+        }
+    }
+}
