@@ -288,7 +288,7 @@ public class Api
                       int ncid,
                       int varid,
                       out int storagep,
-                      out nint chunksizesp);
+                      nint[] chunksizesp);
 
     /// <summary>
     /// size_t is mapped to nint, which has the same width as a native pointer on both 32-bit and

@@ -237,5 +237,48 @@ namespace NetcdfCs.Tests
             Assert.Equal(1, Util.TotalCount(new int[0]));
             Assert.Equal(new nint[] { 1, -2 }, Util.SizeTArray(new[] { 1, -2 }));
         }
+
+        [Fact]
+        public void Job10_RawCallsChunkingAndCopies()
+        {
+            string path = PathOf("cube.nc");
+            string copy = PathOf("copy.nc");
+            using (var file = new NcFile())
+            {
+                file.Create(path);
+                file.AddDimension("z", 2);
+                file.AddDimension("y", 3);
+                file.AddDimension("x", 4);
+                file.AddAttribute("title", NcType.NC_CHAR, "cube");
+                var v = file.AddVariable("v", NcType.NC_SHORT, new[] { 0, 1, 2 });
+                file.AddVariableData(v, Enumerable.Range(0, 24).Select(i => (short)i).ToArray());
+                file.SaveDefinitions();
+                file.SaveVariableData();
+
+                var chunks = new nint[3];
+                NcFile.CheckError(Api.nc_inq_var_chunking(file.NcId, v.VarId, out int storage, chunks));
+                Assert.Equal(Api.NC_CHUNKED, storage);
+                Assert.Equal(new nint[] { 1, 3, 4 }, chunks);
+
+                NcFile.CheckError(Api.nc_create(copy, Api.NC_NETCDF4, out int copyId));
+                foreach (var (name, length) in new[] { ("z", 2), ("y", 3), ("x", 4) })
+                {
+                    NcFile.CheckError(Api.nc_def_dim(copyId, name, length, out _));
+                }
+                NcFile.CheckError(Api.nc_copy_att(file.NcId, Api.NC_GLOBAL, "title", copyId, Api.NC_GLOBAL));
+                NcFile.CheckError(Api.nc_copy_var(file.NcId, v.VarId, copyId));
+                NcFile.CheckError(Api.nc_close(copyId));
+            }
+
+            using (var file = new NcFile())
+            {
+                file.Open(copy);
+                file.LoadDefinitions();
+                Assert.Equal("cube", Util.ByteToString((byte[])file.GetAttribute("title").Values));
+                var v = file.GetVariable("v");
+                v.LoadData(file.NcId);
+                Assert.Equal(Enumerable.Range(0, 24).Select(i => (short)i), (short[])v.Values);
+            }
+        }
     }
 }
