@@ -608,9 +608,10 @@ namespace NetcdfCs{
 
         public void RemoveAttributeFromFile(int ncId, int varId, string attrName)
         {
-            // The name is checked against the loaded global attribute list only, whatever varId is
-            // passed.
-            if (GetAttribute(attrName) != null)
+            // The name is checked where varId points: the loaded global attributes for NC_GLOBAL,
+            // else the attributes of the loaded variable with that VarId.
+            var attr = (varId == Api.NC_GLOBAL) ? GetAttribute(attrName) : m_Variables.Find(v => v.VarId == varId)?.GetAttribute(attrName);
+            if (attr != null)
             {
                 CheckError(Api.nc_del_att(ncId, varId, attrName));
                 return;
@@ -622,9 +623,7 @@ namespace NetcdfCs{
         {
             if (attr != null)
             {
-                // The attribute is written to this object's own file handle. The ncId argument is
-                // not used.
-                attr.Save(NcId, varId);
+                attr.Save(ncId, varId);
             }
         }
 

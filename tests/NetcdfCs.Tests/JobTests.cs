@@ -154,9 +154,15 @@ namespace NetcdfCs.Tests
             {
                 file.Open(path, Api.FileMode.Write);
                 file.LoadDefinitions();
+                int t = file.GetVariable("t").VarId;
                 file.BeginRedefine();
                 file.RemoveAttributeFromFile(file.NcId, Api.NC_GLOBAL, "version");
                 file.AddAttributeToFile(file.NcId, Api.NC_GLOBAL, NcFile.GenericAttribute.Create("history", NcType.NC_CHAR, "edited"));
+                file.RemoveAttributeFromFile(file.NcId, t, "units");
+                file.AddAttributeToFile(file.NcId, t, NcFile.GenericAttribute.Create("scale", NcType.NC_DOUBLE, 0.5));
+                // A name that only a global attribute or another variable has is unknown here.
+                Assert.Throws<ArgumentOutOfRangeException>(() => file.RemoveAttributeFromFile(file.NcId, t, "title"));
+                Assert.Throws<ArgumentOutOfRangeException>(() => file.RemoveAttributeFromFile(file.NcId, t, "axis"));
                 file.EndDefinition();
             }
 
@@ -166,7 +172,31 @@ namespace NetcdfCs.Tests
                 file.LoadDefinitions();
                 Assert.Equal(new[] { "title", "history" }, Enumerable.Range(0, file.GetAttributeCount()).Select(i => file.GetAttribute(i).Name));
                 Assert.Equal("edited", Util.ByteToString((byte[])file.GetAttribute("history").Values));
+                var t = file.GetVariable("t");
+                Assert.Equal(new[] { "scale" }, t.Attributes.Select(a => a.Name));
+                Assert.Equal(new[] { 0.5 }, t.GetAttribute("scale").Values);
+                Assert.Equal("X", Util.ByteToString((byte[])file.GetVariable("x").GetAttribute("axis").Values));
             }
+        }
+
+        [Fact]
+        public void Job6_AddAttributeToFileWritesToTheFileWhoseIdItIsGiven()
+        {
+            string path = WriteSample("sample.nc", true);
+            string other = WriteSample("other.nc", false);
+
+            using (var file = new NcFile())
+            using (var target = new NcFile())
+            {
+                file.Open(path);
+                target.Open(other, Api.FileMode.Write);
+                target.BeginRedefine();
+                file.AddAttributeToFile(target.NcId, Api.NC_GLOBAL, NcFile.GenericAttribute.Create("source", NcType.NC_CHAR, "sample"));
+                target.EndDefinition();
+            }
+
+            Assert.Contains(":source = \"sample", Run("ncdump", "-h", other));
+            Assert.DoesNotContain(":source", Run("ncdump", "-h", path));
         }
 
         [Fact]
