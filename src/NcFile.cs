@@ -731,6 +731,21 @@ namespace NetcdfCs{
                     case NcType.NC_DOUBLE:
                         v = new Attribute<double>();
                         break;
+                    case NcType.NC_UBYTE:
+                        v = new Attribute<byte>();
+                        break;
+                    case NcType.NC_USHORT:
+                        v = new Attribute<ushort>();
+                        break;
+                    case NcType.NC_UINT:
+                        v = new Attribute<uint>();
+                        break;
+                    case NcType.NC_INT64:
+                        v = new Attribute<long>();
+                        break;
+                    case NcType.NC_UINT64:
+                        v = new Attribute<ulong>();
+                        break;
                     case NcType.NC_STRING:
                         v = new Attribute<string>();
                         break;
@@ -902,13 +917,17 @@ namespace NetcdfCs{
 
                 switch (type)
                 {
-                    // Signed and unsigned bytes are both read through the signed-char call into an
-                    // sbyte array.
                     case NcType.NC_BYTE:
-                    case NcType.NC_UBYTE:
                         {
                             var val = new sbyte[length];
                             CheckError(Api.nc_get_att_schar(ncId, varId, name, val));
+                            v.Values = val;
+                            break;
+                        }
+                    case NcType.NC_UBYTE:
+                        {
+                            var val = new byte[length];
+                            CheckError(Api.nc_get_att_ubyte(ncId, varId, name, val));
                             v.Values = val;
                             break;
                         }
@@ -920,18 +939,30 @@ namespace NetcdfCs{
                             break;
                         }
                     case NcType.NC_SHORT:
-                    case NcType.NC_USHORT:
                         {
                             short[] val = new short[length];
                             CheckError(Api.nc_get_att_short(ncId, varId, name, val));
                             v.Values = val;
                             break;
                         }
+                    case NcType.NC_USHORT:
+                        {
+                            var val = new ushort[length];
+                            CheckError(Api.nc_get_att_ushort(ncId, varId, name, val));
+                            v.Values = val;
+                            break;
+                        }
                     case NcType.NC_INT:
-                    case NcType.NC_UINT:
                         {
                             var val = new int[length];
                             CheckError(Api.nc_get_att_int(ncId, varId, name, val));
+                            v.Values = val;
+                            break;
+                        }
+                    case NcType.NC_UINT:
+                        {
+                            var val = new uint[length];
+                            CheckError(Api.nc_get_att_uint(ncId, varId, name, val));
                             v.Values = val;
                             break;
                         }
@@ -951,10 +982,16 @@ namespace NetcdfCs{
                         }
 
                     case NcType.NC_INT64:
-                    case NcType.NC_UINT64:
                         {
                             var val = new long[length];
                             CheckError(Api.nc_get_att_longlong(ncId, varId, name, val));
+                            v.Values = val;
+                            break;
+                        }
+                    case NcType.NC_UINT64:
+                        {
+                            var val = new ulong[length];
+                            CheckError(Api.nc_get_att_ulonglong(ncId, varId, name, val));
                             v.Values = val;
                             break;
                         }
@@ -981,7 +1018,7 @@ namespace NetcdfCs{
 
                             // nc_free_string releases the strings the library allocated. The
                             // pointer array itself was allocated here and is freed by FreeHGlobal.
-                            CheckError(Api.nc_free_string(lnp, &tmp));
+                            CheckError(Api.nc_free_string(lnp, (nint*)tmp));
                             Marshal.FreeHGlobal(tmp);
                             v.Values = val;
                             break;
@@ -1314,19 +1351,14 @@ namespace NetcdfCs{
                 v.VarId = varId;
                 v.Name = VarName.ToString();
 
-                // A scalar variable (rank 0) never gets SetDimensions, so Dimensions, Length and
-                // DimensionIds stay null and Rank reports 0.
-                if (rank > 0)
+                var dims = new Dimension[rank];
+                for (int i = 0; i < rank; i++)
                 {
-                    var dims = new Dimension[rank];
-                    for (int i = 0; i < rank; i++)
-                    {
-                        // Dimension ids from the file are used as list indexes. This relies on
-                        // allDimensions being loaded in id order, as LoadDefinitions does.
-                        dims[i] = allDimensions[DimIds[i]];
-                    }
-                    v.SetDimensions(DimIds, dims);
+                    // Dimension ids from the file are used as list indexes. This relies on
+                    // allDimensions being loaded in id order, as LoadDefinitions does.
+                    dims[i] = allDimensions[DimIds[i]];
                 }
+                v.SetDimensions(DimIds, dims);
 
                 v.Attributes = new List<GenericAttribute>();
                 for (int i = 0; i < attnum; i++)
@@ -1651,6 +1683,7 @@ namespace NetcdfCs{
                 {
                     case NcType.NC_BYTE: Marshal.Copy(p, (object)m_Data as byte[], 0, len); break;
                     case NcType.NC_CHAR: Marshal.Copy(p, (object)m_Data as byte[], 0, len); break;
+                    case NcType.NC_UBYTE: Marshal.Copy(p, (object)m_Data as byte[], 0, len); break;
                     case NcType.NC_SHORT: Marshal.Copy(p, (object)m_Data as short[], 0, len); break;
                     case NcType.NC_USHORT: Marshal.Copy(p, (object)m_Data as short[], 0, len); break;
                     case NcType.NC_INT: Marshal.Copy(p, (object)m_Data as int[], 0, len); break;

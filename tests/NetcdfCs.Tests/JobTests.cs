@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -308,6 +309,72 @@ namespace NetcdfCs.Tests
                 var v = file.GetVariable("v");
                 v.LoadData(file.NcId);
                 Assert.Equal(Enumerable.Range(0, 24).Select(i => (short)i), (short[])v.Values);
+            }
+        }
+
+        [Fact]
+        public void Job11_ReadsAFileThatNcgenWrote()
+        {
+            string cdl = PathOf("other.cdl");
+            string path = PathOf("other.nc");
+            File.WriteAllText(cdl, @"netcdf other {
+dimensions:
+  x = 3 ;
+variables:
+  ubyte flags(x) ;
+  double sc ;
+    sc:ub = 200UB ;
+    sc:us = 40000US ;
+    sc:ui = 4000000000U ;
+    sc:ul = 18000000000000000000ULL ;
+    sc:big = -5000000000LL ;
+  string :history = ""made by hand"", ""second line"" ;
+data:
+  flags = 1, 200, 255 ;
+  sc = 2.5 ;
+}");
+            Run("ncgen", "-k", "nc4", "-o", path, cdl);
+
+            using var file = new NcFile();
+            file.Open(path);
+            file.LoadDefinitions();
+            Assert.Equal(new[] { "made by hand", "second line" }, file.GetAttribute("history").Values);
+            var sc = file.GetVariable("sc");
+            Assert.Equal(new byte[] { 200 }, sc.GetAttribute("ub").Values);
+            Assert.Equal(new ushort[] { 40000 }, sc.GetAttribute("us").Values);
+            Assert.Equal(new uint[] { 4000000000 }, sc.GetAttribute("ui").Values);
+            Assert.Equal(new ulong[] { 18000000000000000000 }, sc.GetAttribute("ul").Values);
+            Assert.Equal(new long[] { -5000000000 }, sc.GetAttribute("big").Values);
+            sc.LoadData(file.NcId);
+            Assert.Equal(new[] { 2.5 }, sc.Values);
+            var flags = file.GetVariable("flags");
+            flags.LoadData(file.NcId);
+            Assert.Equal(new byte[] { 1, 200, 255 }, flags.Values);
+            string dump = file.Dump();
+            Assert.Contains("  double sc;\n    sc:ub = 200; // ubyte\n", dump);
+            Assert.Contains("  ubyte flags(x);\n", dump);
+        }
+
+        [Fact]
+        public void Job11_AScalarWrittenByNcFileReadsBack()
+        {
+            string path = PathOf("scalar.nc");
+            using (var file = new NcFile())
+            {
+                file.Create(path);
+                var sc = file.AddVariable("sc", NcType.NC_DOUBLE, new int[0]);
+                file.AddVariableData(sc, new[] { 2.5 });
+                file.SaveDefinitions();
+                file.SaveVariableData();
+            }
+
+            using (var file = new NcFile())
+            {
+                file.Open(path);
+                file.LoadDefinitions();
+                var sc = file.GetVariable("sc");
+                sc.LoadData(file.NcId);
+                Assert.Equal(new[] { 2.5 }, sc.Values);
             }
         }
     }
