@@ -34,9 +34,7 @@ namespace NetcdfCs.Tests
         {
             string path = WriteSample("sample.nc", true);
 
-            using var file = new NcFile();
-            file.Open(path);
-            file.LoadDefinitions();
+            using var file = OpenLoaded(path);
             var t = file.GetVariable("t");
             int id = file.NcId;
             int[] two = { 0, 0 };
@@ -65,9 +63,7 @@ namespace NetcdfCs.Tests
         {
             string path = WriteSample("sample.nc", true);
 
-            using var file = new NcFile();
-            file.Open(path);
-            file.LoadDefinitions();
+            using var file = OpenLoaded(path);
             var v = file.AddVariable("new", NcType.NC_INT, 0);
             var e = Assert.Throws<ArgumentException>(() => v.LoadData(file.NcId));
             Assert.Equal("Functions called in incorrect sequence.", e.Message);

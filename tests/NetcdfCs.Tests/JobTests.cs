@@ -17,10 +17,8 @@ namespace NetcdfCs.Tests
         {
             string path = WriteSample("sample.nc", isNetCDF4);
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(path))
             {
-                file.Open(path);
-                file.LoadDefinitions();
                 Assert.Equal(format, file.Format);
                 Assert.Equal(3, file.GetDimension("x").Length);
                 Assert.Equal("sample", Util.ByteToString((byte[])file.GetAttribute("title").Values));
@@ -80,9 +78,7 @@ namespace NetcdfCs.Tests
         {
             string path = WriteSample("sample.nc", true);
 
-            using var file = new NcFile();
-            file.Open(path);
-            file.LoadDefinitions();
+            using var file = OpenLoaded(path);
             var t = file.GetVariable("t");
             t.LoadDataAsSubArray(file.NcId, new[] { 1, 0 }, new[] { 1, 2 });
             Assert.Equal(new float[] { 3, 4 }, t.Values);
@@ -115,10 +111,8 @@ namespace NetcdfCs.Tests
                 v.SaveDataWithStride(file.NcId, new[] { 0, 0 }, new[] { 1, 2 }, new[] { 1, 2 });
             }
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(path))
             {
-                file.Open(path);
-                file.LoadDefinitions();
                 Assert.Equal(new[] { 0 }, file.GetUnlimitedDimensionIds());
                 Assert.Equal(4, file.GetDimension("time").Length);
                 var v = file.GetVariable("v");
@@ -134,9 +128,7 @@ namespace NetcdfCs.Tests
         {
             string path = WriteSample("sample.nc", true);
 
-            using var file = new NcFile();
-            file.Open(path);
-            file.LoadDefinitions();
+            using var file = OpenLoaded(path);
             Assert.Equal("netcdf sample {\n"
                 + "dimensions:\n  y = 2;\n  x = 3;\n"
                 + "variables:\n"
@@ -167,10 +159,8 @@ namespace NetcdfCs.Tests
                 file.EndDefinition();
             }
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(path))
             {
-                file.Open(path);
-                file.LoadDefinitions();
                 Assert.Equal(new[] { "title", "history" }, Enumerable.Range(0, file.GetAttributeCount()).Select(i => file.GetAttribute(i).Name));
                 Assert.Equal("edited", Util.ByteToString((byte[])file.GetAttribute("history").Values));
                 var t = file.GetVariable("t");
@@ -206,10 +196,8 @@ namespace NetcdfCs.Tests
             string path = WriteSample("sample.nc", true);
             string copy = PathOf("copy.nc");
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(path))
             {
-                file.Open(path);
-                file.LoadDefinitions();
                 var t = file.GetVariable("t");
                 var x = file.GetVariable("x");
                 t.LoadData(file.NcId);
@@ -223,10 +211,8 @@ namespace NetcdfCs.Tests
                 file.SaveVariableData();
             }
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(copy))
             {
-                file.Open(copy);
-                file.LoadDefinitions();
                 Assert.Equal(Api.FileFormat.Classic, file.Format);
                 Assert.Equal(2, file.GetAttributeCount());
                 Assert.Equal(1, file.GetVariableCount());
@@ -301,10 +287,8 @@ namespace NetcdfCs.Tests
                 NcFile.CheckError(Api.nc_close(copyId));
             }
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(copy))
             {
-                file.Open(copy);
-                file.LoadDefinitions();
                 Assert.Equal("cube", Util.ByteToString((byte[])file.GetAttribute("title").Values));
                 var v = file.GetVariable("v");
                 v.LoadData(file.NcId);
@@ -335,9 +319,7 @@ data:
 }");
             Run("ncgen", "-k", "nc4", "-o", path, cdl);
 
-            using var file = new NcFile();
-            file.Open(path);
-            file.LoadDefinitions();
+            using var file = OpenLoaded(path);
             Assert.Equal(new[] { "made by hand", "second line" }, file.GetAttribute("history").Values);
             var sc = file.GetVariable("sc");
             Assert.Equal(new byte[] { 200 }, sc.GetAttribute("ub").Values);
@@ -368,10 +350,8 @@ data:
                 file.SaveVariableData();
             }
 
-            using (var file = new NcFile())
+            using (var file = OpenLoaded(path))
             {
-                file.Open(path);
-                file.LoadDefinitions();
                 var sc = file.GetVariable("sc");
                 sc.LoadData(file.NcId);
                 Assert.Equal(new[] { 2.5 }, sc.Values);

@@ -49,6 +49,17 @@ namespace NetcdfCs.Tests
         }
 
         /// <summary>
+        /// Opens a file read-only and loads its definitions.
+        /// </summary>
+        protected static NcFile OpenLoaded(string path)
+        {
+            var file = new NcFile();
+            file.Open(path);
+            file.LoadDefinitions();
+            return file;
+        }
+
+        /// <summary>
         /// Runs a tool of netcdf-bin (ncgen, ncdump) and returns what it printed.
         /// </summary>
         protected static string Run(string tool, params string[] args)
