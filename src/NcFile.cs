@@ -610,7 +610,9 @@ namespace NetcdfCs{
         {
             // The name is checked where varId points: the loaded global attributes for NC_GLOBAL,
             // else the attributes of the loaded variable with that VarId.
-            var attr = (varId == Api.NC_GLOBAL) ? GetAttribute(attrName) : m_Variables.Find(v => v.VarId == varId)?.GetAttribute(attrName);
+            var attr = (varId == Api.NC_GLOBAL)
+                ? GetAttribute(attrName)
+                : m_Variables.Find(v => v.VarId == varId)?.GetAttribute(attrName);
             if (attr != null)
             {
                 CheckError(Api.nc_del_att(ncId, varId, attrName));

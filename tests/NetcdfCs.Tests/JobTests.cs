@@ -31,7 +31,7 @@ namespace NetcdfCs.Tests
                 x.LoadData(file.NcId);
                 Assert.Equal(new double[] { 10, 20, 30 }, x.Values);
             }
-            // NetCDF-4 variables of rank > 1 are chunked 1 x ... and deflated.
+            // NetCDF-4 variables of rank > 1 are deflated at the level given.
             string header = Run("ncdump", "-hs", path);
             Assert.Equal(isNetCDF4, header.Contains("t:_DeflateLevel = 6"));
 
