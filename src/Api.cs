@@ -10,10 +10,10 @@ public class Api
 {
     private const string NetcdfDllFile = "netcdf.dll";
     /// <summary>
-    /// StdCall is applied to every import below. The x64 runtime ignores it because that platform
-    /// has a single calling convention, so it only changes behaviour in a 32-bit process.
+    /// Cdecl is applied to every import below, as the netCDF-C functions use it. The x64 runtime
+    /// ignores it because that platform has a single calling convention.
     /// </summary>
-    private const CallingConvention callingConvention = CallingConvention.StdCall;
+    private const CallingConvention callingConvention = CallingConvention.Cdecl;
 
     /// <summary>
     /// Name buffers passed as StringBuilder need a capacity of at least NC_MAX_NAME + 1 to leave
