@@ -716,7 +716,7 @@ namespace NetcdfCs{
                 switch (type)
                 {
                     case NcType.NC_BYTE:
-                        v = new Attribute<byte>();
+                        v = new Attribute<sbyte>();
                         break;
                     case NcType.NC_CHAR:
                         v = new Attribute<byte>();

@@ -307,6 +307,7 @@ dimensions:
 variables:
   ubyte flags(x) ;
   double sc ;
+    sc:b = -1b ;
     sc:ub = 200UB ;
     sc:us = 40000US ;
     sc:ui = 4000000000U ;
@@ -333,7 +334,7 @@ data:
             flags.LoadData(file.NcId);
             Assert.Equal(new byte[] { 1, 200, 255 }, flags.Values);
             string dump = file.Dump();
-            Assert.Contains("  double sc;\n    sc:ub = 200; // ubyte\n", dump);
+            Assert.Contains("  double sc;\n    sc:b = -1; // byte\n    sc:ub = 200; // ubyte\n", dump);
             Assert.Contains("  ubyte flags(x);\n", dump);
         }
 
