@@ -658,9 +658,9 @@ namespace NetcdfCs{
             /// Save
             /// </summary>
             /// <param name="ncId"></param>
-            internal void Save(int m_NcId, out int dimId)
+            internal void Save(int ncId, out int dimId)
             {
-                int status = Api.nc_def_dim(m_NcId, Name, Length, out dimId);
+                int status = Api.nc_def_dim(ncId, Name, Length, out dimId);
                 // DimId is stored before the status check, so it holds whatever the library wrote
                 // even if the definition failed.
                 this.DimId = dimId;
@@ -690,7 +690,7 @@ namespace NetcdfCs{
 
         public abstract class GenericAttribute
         {
-            #region public fueld and properties
+            #region public field and properties
 
             public string Name { get; set; }
 
@@ -1560,9 +1560,9 @@ namespace NetcdfCs{
             {
                 // For a hyperslab, the element count is the product of count, e.g. count {2,3}
                 // gives 6.
-                int total_size = Util.TotalCount(count);
+                int totalCount = Util.TotalCount(count);
 
-                AllocVariableBuffer(total_size);
+                AllocVariableBuffer(totalCount);
 
             }
 
@@ -1819,7 +1819,7 @@ namespace NetcdfCs{
             #endregion
         }
 
-        #region temp
+        #region options
 
         /// <summary>
         /// Options carries the creation settings. The compression level is used only for NetCDF-4

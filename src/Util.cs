@@ -34,13 +34,13 @@ namespace NetcdfCs
         // useful for seamless transition between C and C#
         public static nint[] SizeTArray(int[] array)
         {
-            nint[] ptr = new nint[array.Length];
+            nint[] sizes = new nint[array.Length];
             for (int i = 0; i < array.Length; i++)
             {
                 // Widening int to nint keeps negative values negative.
-                ptr[i] = array[i];
+                sizes[i] = array[i];
             }
-            return ptr;
+            return sizes;
         }
     }
 }
