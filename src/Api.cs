@@ -44,7 +44,7 @@ public class Api
     /// Create-mode flags are OR-ed into cmode. For example, NC_NETCDF4 | NC_CLASSIC_MODEL gives
     /// 0x1100, a netCDF-4 file restricted to the classic data model.
     /// </summary>
-    public const int NC_NETCDF4 = (int)0x1000;
+    public const int NC_NETCDF4 = 0x1000;
     public const int NC_CLASSIC_MODEL = 0x0100;
 
     public const int NC_CHUNKED = 0;

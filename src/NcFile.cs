@@ -413,7 +413,7 @@ namespace NetcdfCs{
             for (int i = 0; i < ngatt; i++)
             {
                 // Global attributes are loaded by index, and NcIdNotUsed selects global scope.
-                m_Attributes.Add((GenericAttribute.Load(m_NcId, NcIdNotUsed, i)));
+                m_Attributes.Add(GenericAttribute.Load(m_NcId, NcIdNotUsed, i));
             }
 
             m_Dimensions = new List<Dimension>();
@@ -669,9 +669,8 @@ namespace NetcdfCs{
 
             public static Dimension Load(int ncId, int dimId)
             {
-                // The name buffer holds 256 characters, which is enough for netCDF names up to
-                // NC_MAX_NAME.
-                var name = new StringBuilder(256);
+                // The name buffer holds NC_MAX_NAME characters, enough for any netCDF name.
+                var name = new StringBuilder(Api.NC_MAX_NAME);
 
                 CheckError(Api.nc_inq_dim(ncId, dimId, name, out nint length));
 
@@ -871,11 +870,9 @@ namespace NetcdfCs{
                         break;
                     case NcType.NC_USHORT:
                         Marshal.Copy(Values as short[], 0, p, Length);
-                        Values = Values as ushort[];
                         break;
                     case NcType.NC_UINT:
                         Marshal.Copy(Values as int[], 0, p, Length);
-                        Values = Values as uint[];
                         break;
 
                     case NcType.NC_INT64:
@@ -883,7 +880,6 @@ namespace NetcdfCs{
                         break;
                     case NcType.NC_UINT64:
                         Marshal.Copy(Values as long[], 0, p, Length);
-                        Values = Values as ulong[];
                         break;
 
                     default: throw new NotImplementedException();
@@ -908,9 +904,8 @@ namespace NetcdfCs{
                 // Name, type and length are queried first, so the value array can be sized before
                 // reading.
                 CheckError(Api.nc_inq_att(ncId, varId, name,
-                                                out NcType xtype, out nint lenp));
+                                                out NcType type, out nint lenp));
 
-                NcType type = xtype;
                 int length = lenp.ToInt32();
 
                 GenericAttribute v = Create(type);
@@ -1714,15 +1709,15 @@ namespace NetcdfCs{
                     // greater than 1. Variables of rank 0 or 1 use the library's default storage.
                     if (Rank > 1)
                     {
-                        // Storage flag 0 requests chunked storage with the ChunkSizes computed in
+                        // NC_CHUNKED requests chunked storage with the ChunkSizes computed in
                         // SetDimensions.
-                        CheckError(Api.nc_def_var_chunking(ncId, varId, 0, ChunkSizes)); //create chunk - same as the divisionof of the dataset
+                        CheckError(Api.nc_def_var_chunking(ncId, varId, Api.NC_CHUNKED, ChunkSizes));
                         //create deflate id=1, enabled if level > 0
                         if (compressionLevel > 0)
                         {
                             // Shuffle and deflate are both turned on, using the given level. A
                             // level of 0 or less leaves the data uncompressed.
-                            CheckError(Api.nc_def_var_deflate(ncId, varId, 1, 1, compressionLevel));
+                            CheckError(Api.nc_def_var_deflate(ncId, varId, Api.NC_SHUFFLE, 1, compressionLevel));
                         }
                     }
                 }
